@@ -13,7 +13,6 @@ using ZalsaNia.Kernel.TX.Items;
 using D2 = ZalsaNia.Kernel.G.D2;
 using D3 = ZalsaNia.Kernel.G.D3;
 using Version = ZalsaNia.Kernel.SX.Version;
-using Double = ZalsaNia.Kernel.SX.Double;
 
 namespace ZalsaNia.Kernel.XK.PowerNest
 {
@@ -328,10 +327,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                D3.Transform transform2 = new D3.Transform();
                transform2.SetFramePositioning(D3.Frame.OXYZ,
                   Section.Plane.Frame);
-               D3.Transform transform3 = new D3.Transform();
-               transform3.SetFramePositioning(Section.Plane.Frame,
-                  ReferencePlane.Value.Frame);
-               transform = transform3 * transform2;
+               transform = transform2;
             }
             FaceList faceList = new FaceList();
             sheet.GetFaces(faceList);
@@ -532,7 +528,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             Point extremum = curve2.GetExtremum(
                UnitVector.VX, false, false, ref to);
             UnitVector tangent = curve2.GetTangent(to);
-            if (curve == null || (Double.Equals(extremum.X, point.X, 1.0E-08)
+            if (curve == null || (Math.Abs(extremum.X - point.X) <= 1.0E-08
                ? Math.Abs(tangent.Y) > num : extremum.X > point.X))
             {
                curve = curve2;
