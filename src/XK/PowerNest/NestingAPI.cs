@@ -367,7 +367,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                                                 &aOutPosition);
             if (aResult == 1)
             {
-                ioFoundPosition = new Position(aOutPosition);
+                ioFoundPosition = new Position(aOutPosition.x / 1000.0, aOutPosition.y / 1000.0);
             }
             return aResult == 1;
         }

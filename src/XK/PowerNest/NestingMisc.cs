@@ -252,7 +252,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                 aDefectPolygonizer.AngularPolygonizationTolerance = inAngularPolygonizationTolerance;
                 aDefectPolygonizer.Section = inDefectSection as PlanarGeometricSection;
                 aDefectPolygonizer.GeometryType = PolygonizationGeometryType.Support;
-                aDefectPolygonizer.WantsHoles = false;
+                aDefectPolygonizer.WantsHoles = true;
 
                 try
                 {

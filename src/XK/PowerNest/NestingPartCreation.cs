@@ -332,7 +332,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
                     for (Int32 aPartIndex = 0; aPartIndex < aPartQuantity; aPartIndex++)
                     {
-                        Int32 aLastValidPartIndex = ioPartNumber + aPartIndex;
+                        Int32 aLastValidPartIndex = ioPartNumber;
 
                         ioParts[aLastValidPartIndex] = aParts[aPartIndex];
 
