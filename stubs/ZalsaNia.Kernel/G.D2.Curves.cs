@@ -152,8 +152,7 @@ namespace ZalsaNia.Kernel.G.D2.Curves
     /// <summary>A curve with its sense of travel.</summary>
     public class OrientedCurve
     {
-        /// <summary>The curve run in its sense, or against it when reversed.</summary>
-        public OrientedCurve(Curve inCurve, bool inIsReversed)
+        internal OrientedCurve(Curve inCurve, bool inIsReversed)
         {
             Curve = inCurve;
             IsReversed = inIsReversed;
