@@ -379,8 +379,10 @@ static double part_area(int part)
 static int by_priority(const void *a, const void *b)
 {
     int p = *(const int *)a, q = *(const int *)b;
+    if (O(p)->priority != O(q)->priority)
+        return O(q)->priority - O(p)->priority;
     double d = part_area(q) - part_area(p);
-    return O(p)->priority != O(q)->priority ? O(q)->priority - O(p)->priority : d != 0 ? (d > 0) - (d < 0) : p - q;
+    return d != 0 ? (d > 0) - (d < 0) : p - q;
 }
 
 static void add_result(int m, int r)
@@ -724,10 +726,9 @@ void *PN2_MultiPreNest(void *session, int nb_sheets, void **sheets, int *nb_part
     return H(m);
 }
 
-/* A copy of the result with the new parts: first in its sheets' free room, then on new sheets. */
-void *PN2_MultiNestMore(void *session, void *multi_result, void **sheets, int nb_sheets, int *sheet_quantities, void **parts, int nb_parts, double time)
+/* A copy of the result with the new parts: first in its sheets' free room, then on the new sheets. */
+static void *nest_more(void *session, void *multi_result, void **sheets, int nb_sheets, int *sheet_quantities, void **parts, int nb_parts, double time)
 {
-    ENTER(session, H(-1));
     if (!get(multi_result, MULTI))
         return H(-1);
     int m = copy_multi(multi_result);
@@ -735,15 +736,17 @@ void *PN2_MultiNestMore(void *session, void *multi_result, void **sheets, int nb
     return H(m);
 }
 
-/* A copy of the result with the fillers in its sheets' free room only. */
+void *PN2_MultiNestMore(void *session, void *multi_result, void **sheets, int nb_sheets, int *sheet_quantities, void **parts, int nb_parts, double time)
+{
+    ENTER(session, H(-1));
+    return nest_more(session, multi_result, sheets, nb_sheets, sheet_quantities, parts, nb_parts, time);
+}
+
+/* The fillers go in the existing sheets' free room only. */
 void *PN2_CompleteMultiResultWithFillerParts(void *session, void *multi_result, void **parts, int nb_parts, double time)
 {
     ENTER(session, H(-1));
-    if (!get(multi_result, MULTI))
-        return H(-1);
-    int m = copy_multi(multi_result);
-    fill(session, m, parts, nb_parts, NULL, 0, NULL, time);
-    return H(m);
+    return nest_more(session, multi_result, NULL, 0, NULL, parts, nb_parts, time);
 }
 
 int PN2_GetMultiResultInfos(void *session, void *multi_result, int *nb_sheets)
