@@ -12,7 +12,7 @@ namespace PowerNest.Tests
     /// <summary>Automatic nesting, its results, and interactive nesting.</summary>
     public class NestingResultTests : SessionFixture
     {
-        /// <summary>The poses (mm) of the parts nested in each sheet result of the multi-result.</summary>
+        /// <summary>The poses (metres) of the parts nested in each sheet result of the multi-result.</summary>
         private static List<List<(double X, double Y)>> Poses(IntPtr[] inParts)
         {
             List<List<(double X, double Y)>> aSheets = new List<List<(double X, double Y)>>();
@@ -57,8 +57,8 @@ namespace PowerNest.Tests
             {
                 foreach ((double X, double Y) a in aSheet)
                 {
-                    Assert.True(a.X >= 10 - 1.0E-6 && a.X + 300 <= 700 + 1.0E-6 && a.Y >= 20 - 1.0E-6 && a.Y + 200 <= 450 + 1.0E-6);
-                    Assert.All(aSheet, b => Assert.True(a == b || a.X + 300 <= b.X + 1.0E-6 || b.X + 300 <= a.X + 1.0E-6 || a.Y + 200 <= b.Y + 1.0E-6 || b.Y + 200 <= a.Y + 1.0E-6));
+                    Assert.True(a.X >= 0.01 - 1.0E-9 && a.X + 0.3 <= 0.7 + 1.0E-9 && a.Y >= 0.02 - 1.0E-9 && a.Y + 0.2 <= 0.45 + 1.0E-9);
+                    Assert.All(aSheet, b => Assert.True(a == b || a.X + 0.3 <= b.X + 1.0E-9 || b.X + 0.3 <= a.X + 1.0E-9 || a.Y + 0.2 <= b.Y + 1.0E-9 || b.Y + 0.2 <= a.Y + 1.0E-9));
                 }
             }
             Nest.GetResultInfos(Nest.GetResult(0, out _), out double aLength, out int aCount);
@@ -102,10 +102,10 @@ namespace PowerNest.Tests
             Nest.MultiPreNest(2, new[] { aSheet, aSheet }, Ints(1, 2), aParts, new DoubleList { 0, Math.PI / 2, 0 }, aPositions);
 
             Assert.Equal(2, Nest.GetMultiResultInfos());
-            Assert.Equal((125.0, 250.0), Pose(Nest.GetResult(0, out _), aParts[0]));
+            Assert.Equal((0.125, 0.25), Pose(Nest.GetResult(0, out _), aParts[0]));
             Assert.Null(Pose(Nest.GetResult(0, out _), aParts[1]));
             Assert.Equal(1, Nest.GetNestedPart(Nest.GetResult(1, out IntPtr aSecondSheet), aParts[1], out Nest.Orientation aOrientation, out Nest.Position aPosition));
-            Assert.Equal((500.0, 500.0, 90.0), (aPosition.x, aPosition.y, aOrientation.minimumAngle));
+            Assert.Equal((0.5, 0.5, 90.0), (aPosition.x, aPosition.y, aOrientation.minimumAngle));
             Assert.Equal(aSheet, aSecondSheet);
         }
 
@@ -137,12 +137,12 @@ namespace PowerNest.Tests
             Assert.Equal(2, Poses(aFirst)[0].Count);
         }
 
-        // Usable area 10..980 x 30..460 mm; A at (500, 250) and B at (125, 250), each 250 x 125.
+        // Usable area 0.01..0.98 x 0.03..0.46 m; A at (0.5, 0.25) and B at (0.125, 0.25), each 0.25 x 0.125.
         [Theory]
-        [InlineData(CompactingMode.BottomLeft, 10, 155, 10, 30)]
-        [InlineData(CompactingMode.BottomRight, 730, 30, 730, 155)]
-        [InlineData(CompactingMode.TopLeft, 260, 335, 10, 335)]
-        [InlineData(CompactingMode.TopRight, 730, 335, 480, 335)]
+        [InlineData(CompactingMode.BottomLeft, 0.01, 0.155, 0.01, 0.03)]
+        [InlineData(CompactingMode.BottomRight, 0.73, 0.03, 0.73, 0.155)]
+        [InlineData(CompactingMode.TopLeft, 0.26, 0.335, 0.01, 0.335)]
+        [InlineData(CompactingMode.TopRight, 0.73, 0.335, 0.48, 0.335)]
         public void Compact_SlidesEachPartTowardTheCornerUntilItMeetsAnother(CompactingMode inMode, double inAX, double inAY, double inBX, double inBY)
         {
             IntPtr[] aParts = PreNest(Sheet(1, 0.5, 0.01, 0.02, 0.03, 0.04), 0.5, 0.25, 0.125, 0.25);
@@ -152,7 +152,7 @@ namespace PowerNest.Tests
 
             Assert.Equal((inAX, inAY), Pose(aCompacted, aParts[0]));
             Assert.Equal((inBX, inBY), Pose(aCompacted, aParts[1]));
-            Assert.Equal((500.0, 250.0), Pose(aResult, aParts[0]));
+            Assert.Equal((0.5, 0.25), Pose(aResult, aParts[0]));
             Assert.Equal(IntPtr.Zero, Nest.Compact(aResult, 0, 10));
         }
 
@@ -165,8 +165,8 @@ namespace PowerNest.Tests
             IntPtr aUp = Nest.Spread(aResult, false, 10);
             IntPtr aWhole = Nest.Spread(aResult, true, 10);
 
-            Assert.Equal(new (double, double)?[] { (0, 0), (0, 375), (250, 0) }, Array.ConvertAll(aParts, p => Pose(aUp, p)));
-            Assert.Equal(new (double, double)?[] { (0, 0), (0, 375), (750, 0) }, Array.ConvertAll(aParts, p => Pose(aWhole, p)));
+            Assert.Equal(new (double, double)?[] { (0, 0), (0, 0.375), (0.25, 0) }, Array.ConvertAll(aParts, p => Pose(aUp, p)));
+            Assert.Equal(new (double, double)?[] { (0, 0), (0, 0.375), (0.75, 0) }, Array.ConvertAll(aParts, p => Pose(aWhole, p)));
         }
 
         [Fact]
@@ -193,6 +193,10 @@ namespace PowerNest.Tests
             Assert.True(Nest.InteractiveNestingTryNestPart(aParts[1], 0, At(0.125, 0)));
 
             Nest.DeleteNesting();
+            Assert.False(Nest.HasCurrentNesting());
+            // The kernel frees a session's nesting with it.
+            Nest.CreateNesting(Sheet(1, 0.5));
+            Nest.DeleteSession();
             Assert.False(Nest.HasCurrentNesting());
         }
 

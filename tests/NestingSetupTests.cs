@@ -219,7 +219,10 @@ namespace PowerNest.Tests
             IntPtr aSheet = Sheet(0.15, 1);
             PartFreedoms aFlipped = Angles(90);
             aFlipped.SymmetryAroundVerticalAxis = true;
-            PartFreedoms[] aFreedoms = { new PartFreedoms(), Angles(0), Angles(0, 90), aFlipped };
+            PartFreedoms aStraight = Angles(0);
+            PartFreedoms aTurned = (PartFreedoms)aStraight.Clone();
+            aTurned.RotationAngles.Add(90);
+            PartFreedoms[] aFreedoms = { new PartFreedoms(), aStraight, aTurned, aFlipped };
             string[] aPoses = new string[4];
 
             for (int i = 0; i < 4; i++)

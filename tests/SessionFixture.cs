@@ -71,7 +71,7 @@ namespace PowerNest.Tests
             return aParts;
         }
 
-        /// <summary>Where the part is nested in the sheet result (mm), or null.</summary>
+        /// <summary>Where the part is nested in the sheet result (metres), or null.</summary>
         protected static (double X, double Y)? Pose(IntPtr inSheetResult, IntPtr inPart)
         {
             return Nest.GetNestedPart(inSheetResult, inPart, out _, out Nest.Position aPosition) == 1 ? (aPosition.x, aPosition.y) : null;

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
+using System.Text;
 using ZalsaNia.Kernel.G.D2.Curves;
 using ZalsaNia.Kernel.G.D3.Curves;
 using ZalsaNia.Kernel.G.D3.Shapes;
@@ -186,7 +187,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
         [DllImport( "anpn2.dll", EntryPoint = "#2001", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
         public unsafe static extern IntPtr
-            PN2_HttpMultiNest( IntPtr session, IntPtr* sheets, int nb_sheets, int* sheet_quantities, IntPtr* parts, int nb_parts, double time, [MarshalAs( UnmanagedType.LPStr )] string server_address, [MarshalAs( UnmanagedType.LPStr )] string port, [MarshalAs( UnmanagedType.LPStr )] string login, [MarshalAs( UnmanagedType.LPStr )] string error_message, [MarshalAs( UnmanagedType.LPStr )] string out_id );
+            PN2_HttpMultiNest( IntPtr session, IntPtr* sheets, int nb_sheets, int* sheet_quantities, IntPtr* parts, int nb_parts, double time, [MarshalAs( UnmanagedType.LPStr )] string server_address, [MarshalAs( UnmanagedType.LPStr )] string port, [MarshalAs( UnmanagedType.LPStr )] string login, [MarshalAs( UnmanagedType.LPStr )] StringBuilder error_message, [MarshalAs( UnmanagedType.LPStr )] StringBuilder out_id );
 
         [DllImport( "anpn2.dll", EntryPoint = "#204", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
         public unsafe static extern IntPtr
@@ -202,11 +203,11 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             PN2_CompleteMultiResultWithFillerParts( IntPtr session, IntPtr multi_result, IntPtr* parts, int nb_parts, double time );
 
         [DllImport( "anpn2.dll", EntryPoint = "#211", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
-        public static extern int
+        public static extern IntPtr
             PN2_Spread( IntPtr session, IntPtr result, bool spread_until_sheet_length, double time );
 
         [DllImport( "anpn2.dll", EntryPoint = "#113", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
-        public static extern int
+        public static extern IntPtr
             PN2_Compact( IntPtr session, IntPtr result, int type, double time );
 
         [DllImport( "anpn2.dll", EntryPoint = "#205", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
@@ -247,8 +248,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
 
         [DllImport( "anpn2.dll", EntryPoint = "#24", ExactSpelling = true, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.StdCall )]
-        [return: MarshalAs( UnmanagedType.LPStr )]
-        public static extern string
+        public static extern IntPtr
             PN2_ErrorMessage( int error_code );
 
 

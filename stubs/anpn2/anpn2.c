@@ -811,11 +811,11 @@ static int by_corner(const void *a, const void *b)
 
 /* A copy in which each part, the nearest to the corner first (1 to 4: bottom-left, bottom-right,
    top-left, top-right), slides along x, then y, toward the corner as far as it stays valid. */
-int PN2_Compact(void *session, void *result, int type, double time)
+void *PN2_Compact(void *session, void *result, int type, double time)
 {
-    ENTER(session, -1);
+    ENTER(session, H(-1));
     if (!get(result, RESULT) || type < 1 || type > 4)
-        return -1;
+        return H(-1);
     int c = copy_result(I(result));
     Obj *r = O(c);
     Box u = usable(O(r->sheet));
@@ -830,16 +830,16 @@ int PN2_Compact(void *session, void *result, int type, double time)
         b = at(a->rb, a->pos);
         slide(r, a, i, 0, top ? u.y1 - b.y1 : u.y0 - b.y0);
     }
-    return c;
+    return H(c);
 }
 
 /* A copy in which the parts' distances from the usable area's lower edge (and, until the sheet's
    length, from its left edge) are stretched by one factor, so that the farthest part reaches the end. */
-int PN2_Spread(void *session, void *result, int spread_until_sheet_length, double time)
+void *PN2_Spread(void *session, void *result, int spread_until_sheet_length, double time)
 {
-    ENTER(session, -1);
+    ENTER(session, H(-1));
     if (!get(result, RESULT))
-        return -1;
+        return H(-1);
     int c = copy_result(I(result));
     Obj *r = O(c);
     Box u = usable(O(r->sheet));
@@ -858,7 +858,7 @@ int PN2_Spread(void *session, void *result, int spread_until_sheet_length, doubl
             *(axis ? &r->placed[i].pos.y : &r->placed[i].pos.x) += shift;
         }
     }
-    return c;
+    return H(c);
 }
 
 /* ---- Interactive nesting: an editable sheet result on one sheet ---- */

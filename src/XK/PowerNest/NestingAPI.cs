@@ -148,6 +148,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                 PN2_DeleteSession(CurrentSession);
 
             CurrentSession = IntPtr.Zero;
+            CurrentNesting = IntPtr.Zero;
             MultiResult = IntPtr.Zero;
         }
 
@@ -583,7 +584,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             Int32 ret = PN2_GetNestedPart(CurrentSession, inSheetResult, inPart, &aGetPosition, &aGetOrientation);
 
             ioOrientation = new Orientation(aGetOrientation);
-            ioPosition = new Position(aGetPosition); 
+            ioPosition = new Position(aGetPosition.x / 1000.0, aGetPosition.y / 1000.0);
 
             return ret;
         }
@@ -650,11 +651,11 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             CheckMultiResult();
 
             // Returns -1 on failure. Otherwise, returns a valid compact result pointer
-            Int32 aResult = PN2_Compact(CurrentSession, inSheetResult, inType, inTime);
+            IntPtr aResult = PN2_Compact(CurrentSession, inSheetResult, inType, inTime);
             if (aResult < 0)
                 return IntPtr.Zero;
             else
-                return new IntPtr(aResult);
+                return aResult;
         }
 
         /// <summary>
@@ -666,11 +667,11 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             CheckMultiResult();
 
             // Returns -1 on failure. Otherwise, returns a valid spread result pointer
-            Int32 aResult = PN2_Spread(CurrentSession, inSheetResult, inOnWholeSheet, inTime);
+            IntPtr aResult = PN2_Spread(CurrentSession, inSheetResult, inOnWholeSheet, inTime);
             if (aResult < 0)
                 return IntPtr.Zero;
             else
-                return new IntPtr(aResult);
+                return aResult;
         }
         #endregion
 

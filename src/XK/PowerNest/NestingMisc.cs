@@ -208,7 +208,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                 fixed (PN2_Point* aPointsFix = aPoints)
                 {
                     aSheet = PN2_AddPolygonalSheetWithBorderGap(CurrentSession, aPointsFix, aNbSheetPoint, Math.Abs(inUniformBorderGap * 1000));
-                    if (aSheet.ToInt32() < 0)
+                    if (aSheet.ToInt64() < 0)
                         throw new Exception(Resources.Manager.GetString("Nesting support creation failed."));
                 }
             }

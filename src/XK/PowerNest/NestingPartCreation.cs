@@ -52,6 +52,9 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
                     fixed (PN2_Point* aPointsFix = aPointListArray)
                         ioShapes[aShapeIndex] = PN2_AddShape(CurrentSession, aPointsFix, aPointNumber, aPointListArray[0]);
+
+                    if ((Int64)ioShapes[aShapeIndex] < 0)
+                        return false;
                 }
                 else
                 {                 // Special section setup : this is a complex shape
@@ -88,7 +91,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                                                                         aProfilesNumber,
                                                                         aPointListArray[0]);
 
-                            if ((Int32)ioShapes[aShapeIndex] < 0)
+                            if ((Int64)ioShapes[aShapeIndex] < 0)
                                 return false;
                         }
                     }

@@ -98,7 +98,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                     PointList planProfile2DPoints = new PointList();
 
                     //tesselletion en 2d
-                    profile.MakePoints(inLinearPolygonizationTolerance, null, planProfile2DPoints);
+                    profile.MakePoints(inLinearPolygonizationTolerance, inAngularPolygonizationTolerance, planProfile2DPoints);
 
                     //On remplace le dernier point par le premier
                     if (planProfile2DPoints.Count >= 2)

@@ -36,7 +36,8 @@ namespace ZalsaNia.Kernel.XK.PowerNest
         {
             rotationType = inOriginal.rotationType;
 
-            rotationAngles = inOriginal.rotationAngles;
+            rotationAngles = new DoubleList();
+            rotationAngles.AddRange(inOriginal.rotationAngles);
 
             symmetryAroundVerticalAxis = inOriginal.symmetryAroundVerticalAxis;
         }

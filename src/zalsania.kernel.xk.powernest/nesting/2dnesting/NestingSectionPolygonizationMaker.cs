@@ -311,7 +311,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             }
 
             PlanarSheetMaker sheetMaker
-               = new PlanarSheetMaker(Kernel.SX.Version.Current);
+               = new PlanarSheetMaker(Version);
             sheetMaker.Section = cleanedSection;
             sheetMaker.Thicken = null;
             ItemMonikerKey itemMonikerKey =
