@@ -66,12 +66,12 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             public Double y;
 
             /// <summary>
-            /// Package constructor.
+            /// Package constructor: from the kernel's millimetres to metres.
             /// </summary>
             internal Position(Wrapper.PN2_Point inWrapperPoint)
             {
-                x = inWrapperPoint.x;
-                y = inWrapperPoint.y;
+                x = inWrapperPoint.x / 1000.0;
+                y = inWrapperPoint.y / 1000.0;
             }
 
             public Position(Double inX, Double inY)
@@ -584,7 +584,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             Int32 ret = PN2_GetNestedPart(CurrentSession, inSheetResult, inPart, &aGetPosition, &aGetOrientation);
 
             ioOrientation = new Orientation(aGetOrientation);
-            ioPosition = new Position(aGetPosition.x / 1000.0, aGetPosition.y / 1000.0);
+            ioPosition = new Position(aGetPosition); 
 
             return ret;
         }

@@ -52,9 +52,6 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
                     fixed (PN2_Point* aPointsFix = aPointListArray)
                         ioShapes[aShapeIndex] = PN2_AddShape(CurrentSession, aPointsFix, aPointNumber, aPointListArray[0]);
-
-                    if ((Int64)ioShapes[aShapeIndex] < 0)
-                        return false;
                 }
                 else
                 {                 // Special section setup : this is a complex shape
@@ -90,12 +87,12 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                                                                         aProfilesPointsCountFix,
                                                                         aProfilesNumber,
                                                                         aPointListArray[0]);
-
-                            if ((Int64)ioShapes[aShapeIndex] < 0)
-                                return false;
                         }
                     }
                 }
+
+                if ((Int64)ioShapes[aShapeIndex] < 0)
+                    return false;
 
                 // Internal points
                 if (inPartHolesFillingAllowedList[aShapeIndex])
