@@ -445,6 +445,12 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                   }
                }
             }
+            if (ReferencePlane != null)
+            {
+               PointList referencePoints = new PointList();
+               foreach (PointList points in ExternalPointsList) { referencePoints.AddRange(points); }
+               extent = referencePoints.GetExtent();
+            }
          }
          catch
          {
