@@ -4,7 +4,7 @@
 # for the literal symbol "#301"). objcopy leaves alone the names that the C file doesn't define.
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
-wrapper="$here/../../src/ZalsaNia.Kernel.X.PowerNest/ZalsaNia.Kernel.XK.PowerNest.cs"
+wrapper="$here/../../src/ZalsaNia.Kernel.XK.PowerNest.cs"
 renames=$(awk '/EntryPoint = "#/ { match($0, /"#[0-9]+"/); entry = substr($0, RSTART + 1, RLENGTH - 2) }
                entry != "" && match($0, /PN2I?_[A-Za-z]+ *\(/) { name = substr($0, RSTART, RLENGTH); sub(/ *\($/, "", name);
                                                                 print "--redefine-sym " name "=" entry; entry = "" }' "$wrapper")
