@@ -182,20 +182,20 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                   && profile.IsClosed(LinearTolerance))
                {
                   perimeter += profile.GetLength(profile.Ts, profile.Te);
-                  IntList label4Key = new IntList();
-                  label4Key.Add(1);
-                  label4Key.Add(i);
+                  IntList keyLabels = new IntList();
+                  keyLabels.Add(1);
+                  keyLabels.Add(i);
                   ItemMonikerKey key =
-                     new ItemMonikerKey(new ItemOperationKey(label4Key));
+                     new ItemMonikerKey(new ItemOperationKey(keyLabels));
                   GeometricProfile cleanedProfile = new GeometricProfile();
                   cleanedProfile.IsPeriodic = true;
                   cleanedProfile.Label = new ItemLabel(112,
                      0, new ItemMoniker(false, 112, key, i));
-                  int label4Index = 1;
-                  ItemLabel label4 = new ItemLabel(118,
-                     0, new ItemMoniker(false, 118, key, label4Index));
-                  label4Index ++;
-                  ItemLabel label3 = ItemLabel.Empty;
+                  int vertexLabelIndex = 1;
+                  ItemLabel startLabel = new ItemLabel(118,
+                     0, new ItemMoniker(false, 118, key, vertexLabelIndex));
+                  vertexLabelIndex ++;
+                  ItemLabel endLabel = ItemLabel.Empty;
                   int segmentLabelIndex = 0;
                   for (int segment = 0;
                         segment < profile.SegmentCount;
@@ -217,10 +217,10 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                            p = oCurve.Curve.Ps;
                            pe = oCurve.Curve.Pe;
                         }
-                        label4Index ++;
-                        label3 = new ItemLabel(118,
+                        vertexLabelIndex ++;
+                        endLabel = new ItemLabel(118,
                            0, new ItemMoniker(false, 118, key,
-                           label4Index));
+                           vertexLabelIndex));
                         LineCurve newLine = new LineCurve(p, pe);
                         GeometricSegment newSegment
                            = new GeometricSegment(newLine, false);
@@ -228,14 +228,14 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                         newSegment.Label = new ItemLabel(115,
                            0, new ItemMoniker(false, 115, key,
                            segmentLabelIndex));
-                        cleanedProfile.Add(newSegment, label4, label3);
+                        cleanedProfile.Add(newSegment, startLabel, endLabel);
                      }
                      else if (oCurve.Curve is CircleCurve circleCurve)
                      {
-                        label4Index ++;
-                        label3 = new ItemLabel(118,
+                        vertexLabelIndex ++;
+                        endLabel = new ItemLabel(118,
                            0, new ItemMoniker(false, 118, key,
-                           label4Index));
+                           vertexLabelIndex));
                         CircleCurve newCircleCurve = circleCurve.Clone()
                            as CircleCurve;
                         GeometricSegment newCircle = new GeometricSegment(
@@ -244,7 +244,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                         newCircle.Label = new ItemLabel(115,
                            0, new ItemMoniker(false, 115, key,
                            segmentLabelIndex));
-                        cleanedProfile.Add(newCircle, label4, label3);
+                        cleanedProfile.Add(newCircle, startLabel, endLabel);
                      }
                      else
                      {
@@ -252,48 +252,48 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                         curveApproximationBiarcsMaker.MakeApproximation(
                            oCurve.Curve, newProfile);
                         if (oCurve.IsReversed) { newProfile.Reverse(); }
-                        for (int i3 = 0;
-                              i3 < newProfile.SegmentCount;
-                              i3 ++)
+                        for (int approximationIndex = 0;
+                              approximationIndex < newProfile.SegmentCount;
+                              approximationIndex ++)
                         {
-                           OrientedCurve segment3 =
-                              newProfile.GetOrientedCurve(i3);
-                           if (segment3.Curve.GeometryType
+                           OrientedCurve approximationSegment =
+                              newProfile.GetOrientedCurve(approximationIndex);
+                           if (approximationSegment.Curve.GeometryType
                               == CurveGeometryType.Circle)
                            {
-                              label4Index ++;
-                              label3 = new ItemLabel(118,
+                              vertexLabelIndex ++;
+                              endLabel = new ItemLabel(118,
                                  0, new ItemMoniker(false, 118, key,
-                                 label4Index));
+                                 vertexLabelIndex));
                               CircleCurve newCircleCurve =
-                                 segment3.Curve.Clone() as CircleCurve;
+                                 approximationSegment.Curve.Clone() as CircleCurve;
                               GeometricSegment newCircle
                                  = new GeometricSegment(newCircleCurve,
-                                 segment3.IsReversed);
+                                 approximationSegment.IsReversed);
                               segmentLabelIndex ++;
                               newCircle.Label = new ItemLabel(115,
                                  0, new ItemMoniker(false, 115, key,
                                  segmentLabelIndex));
-                              cleanedProfile.Add(newCircle, label4, label3);
+                              cleanedProfile.Add(newCircle, startLabel, endLabel);
                            }
                            else
                            {
                               Point p;
                               Point pe;
-                              if (segment3.IsReversed)
+                              if (approximationSegment.IsReversed)
                               {
-                                 p = segment3.Curve.Pe;
-                                 pe = segment3.Curve.Ps;
+                                 p = approximationSegment.Curve.Pe;
+                                 pe = approximationSegment.Curve.Ps;
                               }
                               else
                               {
-                                 p = segment3.Curve.Ps;
-                                 pe = segment3.Curve.Pe;
+                                 p = approximationSegment.Curve.Ps;
+                                 pe = approximationSegment.Curve.Pe;
                               }
-                              label4Index ++;
-                              label3 = new ItemLabel(118,
+                              vertexLabelIndex ++;
+                              endLabel = new ItemLabel(118,
                                  0, new ItemMoniker(false, 118, key,
-                                    label4Index));
+                                    vertexLabelIndex));
                               LineCurve newLine = new LineCurve(p, pe);
                               GeometricSegment newSegment
                                  = new GeometricSegment(newLine, false);
@@ -301,7 +301,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                               newSegment.Label = new ItemLabel(115,
                                  0, new ItemMoniker(false, 115, key,
                                  segmentLabelIndex));
-                              cleanedProfile.Add(newSegment, label4, label3);
+                              cleanedProfile.Add(newSegment, startLabel, endLabel);
                            }
                         }
                      }
@@ -319,15 +319,13 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             Shape sheet = sheetMaker.MakeTool(null, itemMonikerKey);
             area = sheet.FindSurfaceArea();
 
-            D3.Extent e3 = sheet.FindBox().GetExtent();
-            extent = new D2.Extent(e3.XExtent, e3.YExtent);
+            D3.Extent extent3D = sheet.FindBox().GetExtent();
+            extent = new D2.Extent(extent3D.XExtent, extent3D.YExtent);
             D3.Transform transform = new D3.Transform();
             if (ReferencePlane != null)
             {
-               D3.Transform transform2 = new D3.Transform();
-               transform2.SetFramePositioning(D3.Frame.OXYZ,
+               transform.SetFramePositioning(D3.Frame.OXYZ,
                   Section.Plane.Frame);
-               transform = transform2;
             }
             FaceList faceList = new FaceList();
             sheet.GetFaces(faceList);
@@ -339,109 +337,109 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                if (loopList[i].Type == LoopType.External || WantsHoles)
                {
                   EdgeList edgeList = new EdgeList();
-                  BoolList boolList = new BoolList();
-                  loopList[i].GetOrderedEdges(edgeList, boolList);
+                  BoolList edgeOrientations = new BoolList();
+                  loopList[i].GetOrderedEdges(edgeList, edgeOrientations);
                   face = loopList[i].GetFace();
-                  D3.Curves.Curve curveParallelToPrevious = null;
+                  D3.Curves.Curve nextCurve = null;
                   D3.Curves.CurveList curveList = new D3.Curves.CurveList(edgeList.Count);
-                  BoolList boolList2 = new BoolList(edgeList.Count);
-                  IntList intList = new IntList(edgeList.Count);
+                  BoolList reversedCurves = new BoolList(edgeList.Count);
+                  IntList circleKinds = new IntList(edgeList.Count);
                   for (int j = 0; j < edgeList.Count; j++)
                   {
-                     Edge item = edgeList[j];
+                     Edge edge = edgeList[j];
                      D3.Curves.Curve geometry =
-                        curveParallelToPrevious ?? item.GetGeometry(true);
+                        nextCurve ?? edge.GetGeometry(true);
                      curveList.Add(geometry);
-                     bool flag;
+                     bool isReversed;
                      if (edgeList.Count <= 2)
                      {
                         if (j == 0)
                         {
-                           flag = false;
+                           isReversed = false;
                         }
                         else
                         {
-                           Edge edge = edgeList[0];
-                           curveParallelToPrevious = edge.GetGeometry(true);
-                           flag = !geometry.Pe.CoincidesWith(
-                              curveParallelToPrevious.Ps);
+                           Edge nextEdge = edgeList[0];
+                           nextCurve = nextEdge.GetGeometry(true);
+                           isReversed = !geometry.Pe.CoincidesWith(
+                              nextCurve.Ps);
                         }
                      }
                      else
                      {
-                        Edge edge = edgeList[j < edgeList.Count - 1
+                        Edge nextEdge = edgeList[j < edgeList.Count - 1
                            ? j + 1
                            : 0];
-                        curveParallelToPrevious = edge.GetGeometry(true);
-                        flag = !geometry.Pe.CoincidesWith(
-                           curveParallelToPrevious.Ps)
+                        nextCurve = nextEdge.GetGeometry(true);
+                        isReversed = !geometry.Pe.CoincidesWith(
+                           nextCurve.Ps)
                            && !geometry.Pe.CoincidesWith(
-                           curveParallelToPrevious.Pe);
+                           nextCurve.Pe);
                      }
-                     boolList2.Add(flag);
+                     reversedCurves.Add(isReversed);
                      if (geometry is D3.Curves.CircleCurve circleCurve)
                      {
-                        D3.Vector vector = new D3.Vector(geometry.Pm,
+                        D3.Vector toCentre = new D3.Vector(geometry.Pm,
                            circleCurve.Frame.Po);
-                        D3.Vector vector2 = (D3.Vector)face.GetInsideDirectionAlongEdge(
-                           Version, LinearTolerance, item, 0.5);
-                        bool flag2 = (vector * vector2) < 0.0;
-                        intList.Add(flag2 ? 2 : 1);
+                        D3.Vector insideDirection = face.GetInsideDirectionAlongEdge(
+                           Version, LinearTolerance, edge, 0.5);
+                        bool isInternalCircle = (toCentre * insideDirection) < 0.0;
+                        circleKinds.Add(isInternalCircle ? 2 : 1);
                      }
                      else
                      {
-                        intList.Add(0);
+                        circleKinds.Add(0);
                      }
                   }
-                  PointList pointList = new PointList();
-                  PointList pointList2 = new PointList();
+                  PointList loopPoints = new PointList();
+                  PointList curvePoints = new PointList();
                   for (int j = 0; j < curveList.Count; j++)
                   {
                      D3.Curves.Curve curve = curveList[j];
-                     bool isReversed = boolList2[j];
-                     int sens = intList[j];
+                     bool isReversed = reversedCurves[j];
+                     int circleKind = circleKinds[j];
                      try
                      {
-                        PolygonizeCircleCurve(curve, sens == 2,
+                        PolygonizeCircleCurve(curve, circleKind == 2,
                            GeometryType, LinearPolygonizationTolerance,
-                           AngularPolygonizationTolerance, pointList2);
+                           AngularPolygonizationTolerance, curvePoints);
                      }
                      catch
                      {
                         throw new Exception("Polygonization failed");
                      }
-                     if (isReversed) { pointList2.Reverse(); }
+                     if (isReversed) { curvePoints.Reverse(); }
                      if (j != 0 && !curve.IsClosed(LinearTolerance))
                      {
-                        pointList2.RemoveAt(0);
+                        curvePoints.RemoveAt(0);
                      }
                      if (ReferencePlane != null)
                      {
-                        for (int k = 0; k < pointList2.Count; k++)
+                        for (int k = 0; k < curvePoints.Count; k++)
                         {
                            D3.Point p3d = new D3.Point(
-                              pointList2[k].X, pointList2[k].Y, 0.0);
+                              curvePoints[k].X, curvePoints[k].Y, 0.0);
                            p3d.Transform(transform);
                            Point p2d = ReferencePlane.Value.ToRelative2D(p3d);
-                           pointList2.ReplaceAt(k, p2d);
+                           curvePoints.ReplaceAt(k, p2d);
                         }
                      }
-                     pointList.AddRange(pointList2);
+                     loopPoints.AddRange(curvePoints);
                   }
                   try
                   {
-                     if (FindIfIsClockWise(pointList)) { pointList.Reverse(); }
+                     if (FindIfIsClockWise(loopPoints)) { loopPoints.Reverse(); }
                   }
                   catch {}
-                  Point first = pointList.GetFirst();
-                  pointList.ReplaceLast(first);
+                  Point first = loopPoints.GetFirst();
+                  loopPoints.ReplaceLast(first);
                   if (loopList[i].Type == LoopType.External)
                   {
-                     ExternalPointsList.Add(pointList);
+                     ExternalPointsList.Add(loopPoints);
                   }
                   else
                   {
-                     InternalPointsList.Add(pointList);
+                     InternalPointsList.Add(loopPoints);
                   }
                }
             }
@@ -478,17 +476,17 @@ namespace ZalsaNia.Kernel.XK.PowerNest
          }
 
          D3.PointList point3DList = new D3.PointList();
-         DoubleList doubleList = new DoubleList();
+         DoubleList parameters = new DoubleList();
          circleCurve.MakePoints(inLinearPolygonizationTolerance,
-            inAngularPolygonizationTolerance, point3DList, doubleList);
+            inAngularPolygonizationTolerance, point3DList, parameters);
          if (point3DList.Count < 2)
          {
             point3DList.Add(circleCurve.Ps);
             point3DList.Add(circleCurve.Pe);
          }
          PointList pointList = new PointList(point3DList.Count);
-         foreach (D3.Point p2 in point3DList) { pointList.Add(
-            new Point(p2.X, p2.Y)); }
+         foreach (D3.Point point3D in point3DList) { pointList.Add(
+            new Point(point3D.X, point3D.Y)); }
          if (pointList.Count == 2)
          {
             outPoints.AddRange(pointList);
@@ -504,46 +502,46 @@ namespace ZalsaNia.Kernel.XK.PowerNest
          }
 
          D3.Point center = circleCurve.Frame.Po;
-         D3.UnitVector unit = new D3.UnitVector(center, point3DList[0]);
-         D3.UnitVector unit2 = new D3.UnitVector(center, point3DList[1]);
-         double angle = unit.GetAngle(unit2, circleCurve.Frame.Vz);
+         D3.UnitVector firstDirection = new D3.UnitVector(center, point3DList[0]);
+         D3.UnitVector secondDirection = new D3.UnitVector(center, point3DList[1]);
+         double angle = firstDirection.GetAngle(secondDirection, circleCurve.Frame.Vz);
          double newRadius = circleCurve.Radius / Math.Cos(angle / 2.0);
          Point center2D = new Point(center.X, center.Y);
          outPoints.Add(pointList.GetFirst());
          for (int i = 0; i < pointList.Count - 1; i++)
          {
-            Point point = (pointList[i] + pointList[i + 1]) / 2.0;
-            UnitVector unitVector = new UnitVector(center2D, point);
-            outPoints.Add(center2D + (newRadius * unitVector));
+            Point middle = (pointList[i] + pointList[i + 1]) / 2.0;
+            UnitVector direction = new UnitVector(center2D, middle);
+            outPoints.Add(center2D + (newRadius * direction));
          }
          outPoints.Add(pointList.GetLast());
       }
 
       private bool FindIfIsClockWise(PointList inPoints)
       {
-         Curve curve = null;
-         Point point = Point.P0;
-         double parameter = double.NaN;
-         double num = -1.0;
-         double to = 0.0;
+         Curve rightmostCurve = null;
+         Point rightmostPoint = Point.P0;
+         double rightmostParameter = double.NaN;
+         double rightmostTangentY = -1.0;
+         double t = 0.0;
          for (int i = 1; i < inPoints.Count; i++)
          {
-            Point point2 = inPoints[i - 1];
+            Point ps = inPoints[i - 1];
             Point pe = inPoints[i];
-            Curve curve2 = new LineCurve(point2, pe);
-            Point extremum = curve2.GetExtremum(
-               UnitVector.VX, false, false, ref to);
-            UnitVector tangent = curve2.GetTangent(to);
-            if (curve == null || (Math.Abs(extremum.X - point.X) <= 1.0E-08
-               ? Math.Abs(tangent.Y) > num : extremum.X > point.X))
+            Curve segment = new LineCurve(ps, pe);
+            Point extremum = segment.GetExtremum(
+               UnitVector.VX, false, false, ref t);
+            UnitVector tangent = segment.GetTangent(t);
+            if (rightmostCurve == null || (Math.Abs(extremum.X - rightmostPoint.X) <= 1.0E-08
+               ? Math.Abs(tangent.Y) > rightmostTangentY : extremum.X > rightmostPoint.X))
             {
-               curve = curve2;
-               point = extremum;
-               parameter = to;
-               num = Math.Abs(tangent.Y);
+               rightmostCurve = segment;
+               rightmostPoint = extremum;
+               rightmostParameter = t;
+               rightmostTangentY = Math.Abs(tangent.Y);
             }
          }
-         return curve.GetDerivative(1, parameter).Y < 0.0;
+         return rightmostCurve.GetDerivative(1, rightmostParameter).Y < 0.0;
       }
 
       #endregion
