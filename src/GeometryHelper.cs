@@ -51,17 +51,17 @@ namespace ZalsaNia.Kernel.XK.PowerNest
 
             if (inSection.IsEmpty)
             {
-                throw new Exception((Resources.Manager.GetString("Nesting section is empty.")));
+                throw new Exception(Resources.Manager.GetString("Nesting section is empty."));
             }
 
             if (!inSection.IsPlanar(inLinearTolerance, inAngularTolerance))
             {
-                throw new Exception((Resources.Manager.GetString("Nesting section is not planar.")));
+                throw new Exception(Resources.Manager.GetString("Nesting section is not planar."));
             }
 
-            Kernel.G.D3.Plane section = inSection.Plane;
+            Kernel.G.D3.Plane sectionPlane = inSection.Plane;
 
-            section.Transform(inTransform);
+            sectionPlane.Transform(inTransform);
 
             PlanarSheetMaker planarMaker = new PlanarSheetMaker(Kernel.SX.Version.Current);
             planarMaker.Section = inSection;
@@ -93,7 +93,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                     firstLoopList[i].GetOrderedEdges(edgeList, edgeOrientation);
 
                     //D2 profile
-                    GeometricProfile profile = edgeList.MakeD2GeometricProfile(inLinearTolerance, inAngularTolerance, section);
+                    GeometricProfile profile = edgeList.MakeD2GeometricProfile(inLinearTolerance, inAngularTolerance, sectionPlane);
 
                     PointList planProfile2DPoints = new PointList();
 

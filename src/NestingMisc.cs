@@ -156,12 +156,12 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             IntPtr aSheet = IntPtr.Zero;
 
             PointList aExternalPointList = aPolygonizer.ExternalPointsList[aCurrentPolygon];
+            Double aLength;
             Double aWidth;
-            Double aHeight;
 
-            if (GeometryHelper.IsRectangularPolygon(inLinearTolerance, inAngularTolerance, aExternalPointList, out aWidth, out aHeight))
+            if (GeometryHelper.IsRectangularPolygon(inLinearTolerance, inAngularTolerance, aExternalPointList, out aLength, out aWidth))
             {
-                aSheet = PN2_AddMetalSheet(CurrentSession, aHeight * 1000, aWidth * 1000);
+                aSheet = PN2_AddMetalSheet(CurrentSession, aWidth * 1000, aLength * 1000);
 
                 Double aLeftBorderGap = inLeftBorderGap;
                 Double aRightBorderGap = inRightBorderGap;

@@ -152,16 +152,16 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                     else
                     {
                         Int32 aSecurityProfileNumber = aPartSectionDescription.SecurityExternalProfilePointList.Count;
-                        Int32 aTotatlSecurityNumber = 0;
+                        Int32 aTotalSecurityNumber = 0;
                         Int32[] aSecurityTotalPointsCount = new Int32[aSecurityProfileNumber];
                         for (var l = 0; l < aSecurityProfileNumber; l++)
                         {
                             aSecurityTotalPointsCount[l] = aPartSectionDescription.SecurityExternalProfilePointList[l].Count;
-                            aTotatlSecurityNumber += aSecurityTotalPointsCount[l];
+                            aTotalSecurityNumber += aSecurityTotalPointsCount[l];
                         }
 
                         Int32 aSecurityPointNumber = 0;
-                        PN2_Point[] aNestingSecurityExternalPoints = new PN2_Point[aTotatlSecurityNumber];
+                        PN2_Point[] aNestingSecurityExternalPoints = new PN2_Point[aTotalSecurityNumber];
                         for (Int32 aProfIndex = 0; aProfIndex < aPartSectionDescription.SecurityExternalProfilePointList.Count; aProfIndex++)
                         {
                             PointList aSecurityExternalProfilePointList = aPartSectionDescription.SecurityExternalProfilePointList[aProfIndex];
