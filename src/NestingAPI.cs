@@ -334,7 +334,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
             Int32 aResult = PN2I_TryNestPartAround(CurrentSession, CurrentNesting, inPart, aWorkOrientation, aDesiredPosition, &aOutPosition);
             if (aResult == 1)
             {
-                ioFoundPosition = new Position(aOutPosition.x / 1000.0, aOutPosition.y / 1000.0);
+                ioFoundPosition = new Position(aOutPosition);
             }
             return aResult == 1;
         }
@@ -368,7 +368,7 @@ namespace ZalsaNia.Kernel.XK.PowerNest
                                                 &aOutPosition);
             if (aResult == 1)
             {
-                ioFoundPosition = new Position(aOutPosition.x / 1000.0, aOutPosition.y / 1000.0);
+                ioFoundPosition = new Position(aOutPosition);
             }
             return aResult == 1;
         }
